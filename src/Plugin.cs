@@ -62,10 +62,10 @@ namespace BrainCloud.Plugin
             for (int i = 0; i < Settings.AdditionalApps.Count; ++i)
             {
                 var additionalApp = Settings.AdditionalApps[i];
-                additionalApp.Use(secret => appIdSecrets.Add(additionalApp.Id.Get(),secret));
+                additionalApp.Use(secret => appIdSecrets[additionalApp.Id.Get()] = secret);
                 Settings.AdditionalApps[i] = additionalApp;
             }
-            Settings.ActiveApp.Use(secret => appIdSecrets.Add(Settings.ActiveApp.Id.Get(), secret));
+            Settings.ActiveApp.Use(secret => appIdSecrets[Settings.ActiveApp.Id.Get()] = secret);
             use(appIdSecrets);
         }
         

@@ -159,6 +159,11 @@ namespace BrainCloud.Plugin.Tests
             Dictionary<string, string> secrets = null;
             Interface.ApplyProfiles(value => secrets = value);
             Assert.Equal(new Dictionary<string, string> { ["12345"] = GameSecret, ["23456"] = ChildSecret }, secrets);
+
+            // Equal ids, among the children or with the game's, keep one entry; the game's own secret wins.
+            Play(Game(Child("23456"), Child("23456"), Child("12345")));
+            Interface.ApplyProfiles(value => secrets = value);
+            Assert.Equal(new Dictionary<string, string> { ["12345"] = GameSecret, ["23456"] = ChildSecret }, secrets);
         }
 
         [Fact]
