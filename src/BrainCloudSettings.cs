@@ -30,8 +30,7 @@ namespace BrainCloud.Plugin
             {
                 for (int i = 0; i < app.AdditionalApps.Count; ++i)
                 {
-                    var addit = new AppProfile(app.AdditionalApps[i]);
-                    AdditionalApps.Add(addit);
+                    AdditionalApps.Add(new AppProfile(app.AdditionalApps[i]));
                 }
             }
         }
